@@ -1,0 +1,154 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+namespace IxdeRia
+{
+    class CihazKontrol 
+    {
+        public List<User> userlists = new List<User>();
+        public string gelen_liste;
+
+        public string[] minipc_kontrol(string kisi_id)
+        {
+            string[] durum_dizisi = new string[2];
+            durum_dizisi[0] = "true";
+            userlists.Clear();            
+            string responseString = "";
+            try
+            {
+                var httpWebRequest = (HttpWebRequest)WebRequest.Create("https://api.pdks.example/pdks/liste_getir");
+                httpWebRequest.Method = "POST";
+                httpWebRequest.Timeout = 5000;
+
+                string passPhrase = "YOUR_PASSPHRASE";
+                SHA256 hash256 = SHA256.Create();
+                byte[] key = hash256.ComputeHash(Encoding.ASCII.GetBytes(passPhrase));
+                byte[] iv = new byte[16];
+
+                string kisi_id2 = EncryptString(kisi_id, key, iv);
+                var queryString = "kisi_id=" + kisi_id2;
+                byte[] data = Encoding.UTF8.GetBytes(queryString);
+                httpWebRequest.ContentType = "application/x-www-form-urlencoded";
+                Stream requestStream = httpWebRequest.GetRequestStream();
+                requestStream.Write(data, 0, data.Length);
+                requestStream.Close();
+
+                var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+
+                var statuscode = httpResponse.StatusDescription;
+
+                using (requestStream = httpResponse.GetResponseStream())
+                {
+                    StreamReader reader = new StreamReader(requestStream);
+                    responseString = reader.ReadToEnd();
+                }
+                httpResponse.Close();
+
+            }
+            catch (Exception)
+            {
+                durum_dizisi[0] = "false";
+                durum_dizisi[1] = "Kişi Listesi Sunucudan Alınamıyor.";
+                return durum_dizisi;
+            }
+
+            if (responseString != "")
+            {
+                if (responseString == "kapat")
+                {
+                    cikis_yap();
+                }
+                gelen_liste = responseString;
+                return durum_dizisi;
+            }
+            else
+            {
+                durum_dizisi[0] = "false";
+                durum_dizisi[1] = "Kişi Listesi Boş veya Hatalı.";
+            }
+
+            return durum_dizisi;
+        }
+
+        public static void cikis_yap()
+        {
+            SQLiteConnection con;
+            SQLiteCommand cmd = new SQLiteCommand();
+            con = new SQLiteConnection("Data Source=GaldaZov2.sqlite;Version=3;Password=YOUR_DB_PASSWORD;");
+            cmd = new SQLiteCommand();
+            con.Open();
+            cmd.Connection = con;
+            cmd.CommandText = "delete from galdazo_pdks where id=1";
+            cmd.ExecuteNonQuery();  
+            con.Close();
+            Task.Factory.StartNew(() => System.Threading.Thread.Sleep(10)).ContinueWith(t =>
+                 {
+                     Application.Restart();
+                     System.Environment.Exit(0);
+                 }, TaskScheduler.FromCurrentSynchronizationContext());
+        }
+
+        public string EncryptString(string plainText, byte[] key, byte[] iv)
+        {
+            Aes aesAlg = Aes.Create();
+            aesAlg.Mode = CipherMode.CBC;
+            aesAlg.Key = key;
+            aesAlg.IV = iv;
+
+            // Create a MemoryStream.  
+            MemoryStream msEncrypt = new MemoryStream();
+            ICryptoTransform encryptor = aesAlg.CreateEncryptor();
+            CryptoStream csDecrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write);
+            byte[] story = Encoding.ASCII.GetBytes(plainText);
+            csDecrypt.Write(story, 0, story.Length);
+            csDecrypt.FlushFinalBlock();
+
+            byte[] outputBytes = msEncrypt.ToArray();
+            msEncrypt.Close();
+            csDecrypt.Close();
+            string decryptedData = Convert.ToBase64String(outputBytes, 0, outputBytes.Length);
+
+            return decryptedData;
+        }
+
+        public string DecryptString(string cipherText, byte[] key, byte[] iv)
+        {
+            Aes aesAlg = Aes.Create();
+            aesAlg.Mode = CipherMode.CBC;
+            aesAlg.Key = key;
+            aesAlg.IV = iv;
+
+            // Create a MemoryStream that is going to be written to
+            MemoryStream msDecrypt = new MemoryStream();
+
+            // Create a CryptoStream that is going to write the decrypted bytes.
+            ICryptoTransform decryptor = aesAlg.CreateDecryptor();
+            CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Write);
+            string temp = String.Empty;
+            try
+            {
+                byte[] inputBytes = Convert.FromBase64String(cipherText);
+                csDecrypt.Write(inputBytes, 0, inputBytes.Length);
+                csDecrypt.FlushFinalBlock();
+
+                byte[] outputBytes = msDecrypt.ToArray();
+
+                temp = Encoding.ASCII.GetString(outputBytes, 0, outputBytes.Length);
+            }
+            finally
+            {
+                msDecrypt.Close();
+                csDecrypt.Close();
+            }
+            return temp;
+        }
+    }
+}
