@@ -292,6 +292,11 @@ namespace IxdeRia
         public static User[] FromJson(string json) => JsonConvert.DeserializeObject<User[]>(json, Converter.Settings);
     }
 
+    public static class Converter
+    {
+        public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings();
+    }
+
     public static class Serialize
     {
         public static string ToJson(this User[] self) => JsonConvert.SerializeObject(self, Converter.Settings);
