@@ -24,7 +24,7 @@ namespace IxdeRia
             string responseString = "";
             try
             {
-                var httpWebRequest = (HttpWebRequest)WebRequest.Create("https://api.pdks.example/pdks/liste_getir");
+                var httpWebRequest = (HttpWebRequest)WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["ApiAdresi"] + "liste_getir");
                 httpWebRequest.Method = "POST";
                 httpWebRequest.Timeout = 5000;
 
@@ -34,7 +34,7 @@ namespace IxdeRia
                 byte[] iv = new byte[16];
 
                 string kisi_id2 = EncryptString(kisi_id, key, iv);
-                var queryString = "kisi_id=" + kisi_id2;
+                var queryString = "kisi_id=" + Uri.EscapeDataString(kisi_id2);
                 byte[] data = Encoding.UTF8.GetBytes(queryString);
                 httpWebRequest.ContentType = "application/x-www-form-urlencoded";
                 Stream requestStream = httpWebRequest.GetRequestStream();

@@ -187,7 +187,7 @@ namespace IxdeRia
                     string responseString = "";
                     try
                     {
-                        var response = client.PostAsync("https://api.pdks.example/pdks/login_kontrol", content);
+                        var response = client.PostAsync(System.Configuration.ConfigurationManager.AppSettings["ApiAdresi"] + "login_kontrol", content);
                         responseString = response.Result.Content.ReadAsStringAsync().Result;
                     }
                     catch
