@@ -3,7 +3,6 @@ using System.Configuration;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Windows.Forms;
 using NUnit.Framework;
 
