@@ -38,8 +38,10 @@ namespace IxdeRia
                 byte[] data = Encoding.UTF8.GetBytes(queryString);
                 httpWebRequest.ContentType = "application/x-www-form-urlencoded";
                 Stream requestStream = httpWebRequest.GetRequestStream();
-                requestStream.Write(data, 0, data.Length);
-                requestStream.Close();
+                using (requestStream)
+                {
+                    requestStream.Write(data, 0, data.Length);
+                }
 
                 var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 
@@ -84,11 +86,17 @@ namespace IxdeRia
             SQLiteCommand cmd = new SQLiteCommand();
             con = new SQLiteConnection("Data Source=GaldaZov2.sqlite;Version=3;Password=YOUR_DB_PASSWORD;");
             cmd = new SQLiteCommand();
-            con.Open();
-            cmd.Connection = con;
-            cmd.CommandText = "delete from galdazo_pdks where id=1";
-            cmd.ExecuteNonQuery();  
-            con.Close();
+            try
+            {
+                con.Open();
+                cmd.Connection = con;
+                cmd.CommandText = "delete from galdazo_pdks where id=1";
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                con.Close();
+            }
             Task.Factory.StartNew(() => System.Threading.Thread.Sleep(10)).ContinueWith(t =>
                  {
                      Application.Restart();

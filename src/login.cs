@@ -14,6 +14,7 @@ namespace IxdeRia
     public class login : UserControl
     {
         private System.Timers.Timer raiseTimer = new System.Timers.Timer();
+        private System.Threading.Timer statetimer;
         Master MainForm;
         private System.Windows.Forms.Button submit;
         private System.Windows.Forms.Label label2;
@@ -150,7 +151,7 @@ namespace IxdeRia
             submit.Text = "Giriş Yap";
             submit.BackColor = System.Drawing.Color.FromArgb(89, 82, 255);
             submit.ForeColor = System.Drawing.Color.White;
-            submit.Enabled = true;
+            submit.Enabled = !textBox1.ReadOnly;
         }
 
         private void submit_Click(object sender, EventArgs e)
@@ -171,7 +172,7 @@ namespace IxdeRia
                 MainForm.statusBar.Message = "Kullanıcı Adı ve Şifre alanı boş olamaz. Lütfen tekrar deneyiniz.";
             }
             if (form_durum) SubmitLoading();
-            Task.Factory.StartNew(() => System.Threading.Thread.Sleep(500)).ContinueWith(t =>
+            Task.Factory.StartNew(() => System.Threading.Thread.Sleep(500)).ContinueWith(async t =>
             {
                 if (form_durum)
                 {
@@ -187,8 +188,8 @@ namespace IxdeRia
                     string responseString = "";
                     try
                     {
-                        var response = client.PostAsync(System.Configuration.ConfigurationManager.AppSettings["ApiAdresi"] + "login_kontrol", content);
-                        responseString = response.Result.Content.ReadAsStringAsync().Result;
+                        var response = await client.PostAsync(System.Configuration.ConfigurationManager.AppSettings["ApiAdresi"] + "login_kontrol", content);
+                        responseString = await response.Content.ReadAsStringAsync();
                     }
                     catch
                     {
@@ -210,12 +211,23 @@ namespace IxdeRia
                         SQLiteConnection con;
                         SQLiteCommand cmd = new SQLiteCommand();
                         con = new SQLiteConnection("Data Source=GaldaZov2.sqlite;Version=3;Password=YOUR_DB_PASSWORD;");
-                        con.Open();
-                        cmd.Connection = con;
-                        cmd.CommandText = "insert into galdazo_pdks(id, kisi_id, cihaz_id) values (1, @kisi_id, @cihaz_id) ON CONFLICT(id) DO UPDATE SET kisi_id=@kisi_id, cihaz_id=@cihaz_id";
-                        cmd.Parameters.AddWithValue("@kisi_id", x);
-                        cmd.Parameters.AddWithValue("@cihaz_id", cihaz_id);
-                        cmd.ExecuteNonQuery();
+                        try
+                        {
+                            con.Open();
+                            cmd.Connection = con;
+                            cmd.CommandText = "insert into galdazo_pdks(id, kisi_id, cihaz_id) values (1, @kisi_id, @cihaz_id) ON CONFLICT(id) DO UPDATE SET kisi_id=@kisi_id, cihaz_id=@cihaz_id";
+                            cmd.Parameters.AddWithValue("@kisi_id", x);
+                            cmd.Parameters.AddWithValue("@cihaz_id", cihaz_id);
+                            cmd.ExecuteNonQuery();
+                        }
+                        catch (SQLiteException)
+                        {
+                            con.Close();
+                            MainForm.statusBar.StatusBarBackColor = System.Drawing.Color.FromArgb(255, 102, 102);
+                            MainForm.statusBar.Message = "Cihaz bilgisi kaydedilemedi, Lütfen tekrar deneyiniz.";
+                            SubmitNormal();
+                            return;
+                        }
                         con.Close();
 
                         MainForm.Ana_ekran(responseString);
@@ -243,7 +255,7 @@ namespace IxdeRia
                             textBox2.ReadOnly = true;
                             submit.Enabled = false;
                             TimerCallback tcb = ProgramKapat;
-                            System.Threading.Timer statetimer = new System.Threading.Timer(tcb, null, 10000, 10000);
+                            statetimer = new System.Threading.Timer(tcb, null, 10000, 10000);
                         }
                         else
                         {
