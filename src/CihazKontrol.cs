@@ -33,23 +33,20 @@ namespace IxdeRia
                 byte[] key = hash256.ComputeHash(Encoding.ASCII.GetBytes(passPhrase));
                 byte[] iv = new byte[16];
 
-                string kisi_id2 = EncryptString(kisi_id, key, iv);
-                var queryString = "kisi_id=" + Uri.EscapeDataString(kisi_id2);
+                string sifreli_kisi_id = EncryptString(kisi_id, key, iv);
+                var queryString = "kisi_id=" + Uri.EscapeDataString(sifreli_kisi_id);
                 byte[] data = Encoding.UTF8.GetBytes(queryString);
                 httpWebRequest.ContentType = "application/x-www-form-urlencoded";
-                Stream requestStream = httpWebRequest.GetRequestStream();
-                using (requestStream)
+                using (Stream requestStream = httpWebRequest.GetRequestStream())
                 {
                     requestStream.Write(data, 0, data.Length);
                 }
 
                 var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 
-                var statuscode = httpResponse.StatusDescription;
-
-                using (requestStream = httpResponse.GetResponseStream())
+                using (Stream responseStream = httpResponse.GetResponseStream())
                 {
-                    StreamReader reader = new StreamReader(requestStream);
+                    StreamReader reader = new StreamReader(responseStream);
                     responseString = reader.ReadToEnd();
                 }
                 httpResponse.Close();
@@ -85,7 +82,6 @@ namespace IxdeRia
             SQLiteConnection con;
             SQLiteCommand cmd = new SQLiteCommand();
             con = new SQLiteConnection("Data Source=GaldaZov2.sqlite;Version=3;Password=YOUR_DB_PASSWORD;");
-            cmd = new SQLiteCommand();
             try
             {
                 con.Open();
@@ -114,17 +110,17 @@ namespace IxdeRia
             // Create a MemoryStream.  
             MemoryStream msEncrypt = new MemoryStream();
             ICryptoTransform encryptor = aesAlg.CreateEncryptor();
-            CryptoStream csDecrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write);
-            byte[] story = Encoding.ASCII.GetBytes(plainText);
-            csDecrypt.Write(story, 0, story.Length);
-            csDecrypt.FlushFinalBlock();
+            CryptoStream csEncrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write);
+            byte[] inputBytes = Encoding.ASCII.GetBytes(plainText);
+            csEncrypt.Write(inputBytes, 0, inputBytes.Length);
+            csEncrypt.FlushFinalBlock();
 
             byte[] outputBytes = msEncrypt.ToArray();
             msEncrypt.Close();
-            csDecrypt.Close();
-            string decryptedData = Convert.ToBase64String(outputBytes, 0, outputBytes.Length);
+            csEncrypt.Close();
+            string encryptedData = Convert.ToBase64String(outputBytes, 0, outputBytes.Length);
 
-            return decryptedData;
+            return encryptedData;
         }
 
         public string DecryptString(string cipherText, byte[] key, byte[] iv)
