@@ -196,8 +196,8 @@ namespace IxdeRia
                          responseString = "";
                     }
 
-                    int x;
-                    bool isNumber = Int32.TryParse(responseString, out x);
+                    int kisi_id;
+                    bool isNumber = Int32.TryParse(responseString, out kisi_id);
 
                     if (isNumber)
                     {
@@ -216,7 +216,7 @@ namespace IxdeRia
                             con.Open();
                             cmd.Connection = con;
                             cmd.CommandText = "insert into galdazo_pdks(id, kisi_id, cihaz_id) values (1, @kisi_id, @cihaz_id) ON CONFLICT(id) DO UPDATE SET kisi_id=@kisi_id, cihaz_id=@cihaz_id";
-                            cmd.Parameters.AddWithValue("@kisi_id", x);
+                            cmd.Parameters.AddWithValue("@kisi_id", kisi_id);
                             cmd.Parameters.AddWithValue("@cihaz_id", cihaz_id);
                             cmd.ExecuteNonQuery();
                         }
