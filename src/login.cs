@@ -222,13 +222,15 @@ namespace IxdeRia
                         }
                         catch (SQLiteException)
                         {
-                            con.Close();
                             MainForm.statusBar.StatusBarBackColor = System.Drawing.Color.FromArgb(255, 102, 102);
                             MainForm.statusBar.Message = "Cihaz bilgisi kaydedilemedi, Lütfen tekrar deneyiniz.";
                             SubmitNormal();
                             return;
                         }
-                        con.Close();
+                        finally
+                        {
+                            con.Close();
+                        }
 
                         MainForm.Ana_ekran(responseString);
                     }
