@@ -29,6 +29,7 @@ namespace IxdeRia
             this.Name = "Guncelle";
             this.Size = new System.Drawing.Size(992, 525);
             this.ResumeLayout(false);
+            this.PerformLayout();
         }
     }
 }
